@@ -72,8 +72,9 @@ public class JobTests : IDisposable
         Assert.Equal(new[] { "Body", "ShellNear", "ShellFar", "Halo", "Lamp" },
             ghost.GetComponentsInChildren<Component>(true).Where(c => c is Renderer || c is Light).Select(c => c.name));
         Assert.False(ghost.GetComponentInChildren<Light>(true).gameObject.activeInHierarchy);
-        Assert.All(ghost.GetComponentsInChildren<AudioSource>(true), a => Assert.Same(Body(root).GetComponent<AudioSource>().outputAudioMixerGroup, a.outputAudioMixerGroup));
-        Assert.Equal(2, ghost.GetComponentsInChildren<AudioSource>(true).Length);
+        AudioSource[] sources = ghost.GetComponentsInChildren<AudioSource>(true);
+        Assert.Equal(2, sources.Length);
+        Assert.All(sources, a => Assert.Same(Body(root).GetComponent<AudioSource>().outputAudioMixerGroup, a.outputAudioMixerGroup));
         Assert.Contains("Using state Enemy.CurrentState", log.ToString());
     }
 
