@@ -2,8 +2,8 @@
  * One test per job in ../shared/JOBS.md, driven as the example drives the plug-in: Plugin added to
  * a GameObject, enemies spawned by Program.Spawn so the patched Awake builds the ghost, and frames
  * run by the engine stand-in. Then the rules those jobs rest on. Settings and Assets are static and
- * Harmony patches the process, so the tests run one at a time, each with freshly bound settings
- * and an empty scene.
+ * Harmony patches the process, so the tests run one at a time, each with freshly bound settings, a
+ * single patch and an empty scene.
  */
 using System;
 using System.IO;
@@ -44,6 +44,7 @@ public class JobTests : IDisposable
     public void Dispose()
     {
         foreach (GameObject go in Object.FindObjectsOfType<GameObject>()) Object.Destroy(go);
+        new HarmonyLib.Harmony(Plugin.Guid).UnpatchAll(Plugin.Guid);
     }
 
     [Theory]
@@ -83,11 +84,7 @@ public class JobTests : IDisposable
     {
         string dir = Directory.CreateTempSubdirectory().FullName, shipped = Plugin.Dir;
         // Assets load once per process; forgetting the first load lets them load again.
-        void Reload()
-        {
-            typeof(Assets).GetField("loaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-            Assets.Body = null;
-        }
+        void Reload() => typeof(Assets).GetField("loaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         try
         {
             Plugin.Dir = dir;
