@@ -153,7 +153,7 @@ namespace LuminousEntity
             Clip2 = LoadClip("audio2.wav");
 
             // Each list is tried in order and the first shader present in the build is used.
-            // Additive may end up null, and Build then skips the shells and the halo.
+            // Either may end up null, and Build then skips the body, or the shells and the halo.
             Opaque = FindShader("Unlit/Color", "Unlit/Texture", "Standard");
             Additive = FindShader("Legacy Shaders/Particles/Additive", "Particles/Additive", "Sprites/Default", "UI/Default");
             Plugin.Log.LogInfo("Shaders: body=" + (Opaque?.name ?? "NONE") + " halo=" + (Additive?.name ?? "NONE"));
@@ -386,7 +386,7 @@ namespace LuminousEntity
             visual = new GameObject("Visual");
             visual.transform.SetParent(transform, false);
 
-            AddMesh("Body", Assets.Body, Assets.MakeOpaque());
+            if (Assets.Opaque != null) AddMesh("Body", Assets.Body, Assets.MakeOpaque());
             if (Assets.Additive != null)
             {
                 AddMesh("ShellNear", Assets.ShellNear, Assets.MakeGlow(0.35f * Plugin.GlowStrength.Value, null));

@@ -2,7 +2,8 @@
  * Stand-in for the Unity engine: only the members Luminous Entity calls, with the little behaviour
  * its results rest on (components and hierarchy, active state, destruction that compares equal to
  * null, transforms with real rotations, mesh normals, clips and sources that hold their state).
- * Nothing is rendered or played. Time.Frame is the hosts' own call that runs one frame.
+ * Nothing is rendered or played. Time.Frame, which runs one frame, and Shader.NotInBuild are the
+ * hosts' own.
  */
 using System;
 using System.Collections.Generic;
@@ -249,7 +250,9 @@ namespace UnityEngine
 
     public class Shader : Object
     {
-        public static Shader Find(string name) => new Shader { name = name };
+        // The hosts' list of shaders left out of the game build; Find does not return those.
+        public static readonly HashSet<string> NotInBuild = new HashSet<string>();
+        public static Shader Find(string name) => NotInBuild.Contains(name) ? null : new Shader { name = name };
     }
 
     public class Material : Object

@@ -100,9 +100,17 @@ public class JobTests : IDisposable
             Program.Spawn(typeof(EnemyHeadController));
             Assert.Contains("Could not load audio.wav", log.ToString());
             Assert.Single(Assert.Single(Ghosts).gameObject.GetComponentsInChildren<AudioSource>(true));
+
+            // Without an opaque shader the ghost is built and kept without its body.
+            Shader.NotInBuild.UnionWith(new[] { "Unlit/Color", "Unlit/Texture", "Standard" });
+            Reload();
+            foreach (Ghost g in Ghosts) Object.Destroy(g.gameObject);
+            Kept();
+            Assert.Equal(new[] { "ShellNear", "ShellFar", "Halo" }, Assert.Single(Ghosts).gameObject.GetComponentsInChildren<Renderer>(false).Select(r => r.name));
         }
         finally
         {
+            Shader.NotInBuild.Clear();
             Plugin.Dir = shipped;
             Reload();
         }
