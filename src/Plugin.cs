@@ -242,7 +242,7 @@ namespace LuminousEntity
         /// <summary>
         /// Starts empty so LateUpdate can loop over it before the first renderer scan.
         /// </summary>
-        private Renderer[] duckRenderers = new Renderer[0];
+        private Renderer[] enemyRenderers = new Renderer[0];
         private float nextRendererScan;
         private float lastYaw;
         private Camera cam;
@@ -292,15 +292,15 @@ namespace LuminousEntity
         /// <summary>
         /// Creates the ghost for one enemy and leaves it hidden until Decide keeps it.
         /// </summary>
-        public static void Attach(MonoBehaviour duck)
+        public static void Attach(MonoBehaviour enemy)
         {
             if (!Assets.Ensure()) return;
 
             // The enclosing EnemyParent's object is used as root when there is one, otherwise the
             // patched component's own object. The marker stops a second ghost if the patched
             // method runs again for the same root.
-            EnemyParent p = duck.GetComponentInParent<EnemyParent>();
-            GameObject root = p != null ? p.gameObject : duck.gameObject;
+            EnemyParent p = enemy.GetComponentInParent<EnemyParent>();
+            GameObject root = p != null ? p.gameObject : enemy.gameObject;
             if (root.GetComponent<GhostMarker>() != null) return;
             root.AddComponent<GhostMarker>();
 
@@ -308,9 +308,9 @@ namespace LuminousEntity
             // otherwise the patched component's transform is used.
             EnemyRigidbody rb = root.GetComponentInChildren<EnemyRigidbody>(true);
             Ghost g = new GameObject("LuminousEntity").AddComponent<Ghost>();
-            g.target = rb != null ? rb.transform : duck.transform;
+            g.target = rb != null ? rb.transform : enemy.transform;
             g.enemyRoot = root;
-            g.FindState(duck, root);
+            g.FindState(enemy, root);
             g.Build(root);
             g.photonView = root.GetComponentInChildren<PhotonView>(true);
             g.decideUntil = Time.time + 3f;
@@ -522,9 +522,9 @@ namespace LuminousEntity
                 if (Time.time >= nextRendererScan)
                 {
                     nextRendererScan = Time.time + 2f;
-                    duckRenderers = enemyRoot.GetComponentsInChildren<Renderer>(true);
+                    enemyRenderers = enemyRoot.GetComponentsInChildren<Renderer>(true);
                 }
-                foreach (Renderer r in duckRenderers)
+                foreach (Renderer r in enemyRenderers)
                     if (r != null && r.enabled) r.enabled = false;
             }
         }
