@@ -13,7 +13,7 @@ namespace LuminousEntity
     internal static class ObjLoader
     {
         // Loads an OBJ: mirrors X, centers on X/Z, feet at Y = 0, unit length on Y.
-        public static Mesh Load(string path, float unused)
+        public static Mesh Load(string path)
         {
             List<Vector3> v = new List<Vector3>();
             List<int> tris = new List<int>();

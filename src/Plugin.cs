@@ -139,7 +139,7 @@ namespace LuminousEntity
             {
                 // A missing or malformed modelo.obj throws from the loader and stops the rest of
                 // the setup.
-                Body = ObjLoader.Load(System.IO.Path.Combine(Plugin.Dir, "modelo.obj"), 0f);
+                Body = ObjLoader.Load(System.IO.Path.Combine(Plugin.Dir, "modelo.obj"));
                 ShellNear = ObjLoader.Inflate(Body, 0.015f);
                 ShellFar = ObjLoader.Inflate(Body, 0.04f);
             }

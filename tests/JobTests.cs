@@ -252,7 +252,7 @@ public class JobTests : IDisposable
     [Fact]
     public void ObjModelIsNormalisedWithOutwardNormals()
     {
-        Mesh body = ObjLoader.Load(Path.Combine(Plugin.Dir, "modelo.obj"), 0f), shell = ObjLoader.Inflate(body, 0.04f);
+        Mesh body = ObjLoader.Load(Path.Combine(Plugin.Dir, "modelo.obj")), shell = ObjLoader.Inflate(body, 0.04f);
         Vector3[] v = body.vertices, n = body.normals, s = shell.vertices;
         Assert.Equal((0f, 1f), (v.Min(p => p.y), v.Max(p => p.y)));
         Assert.Equal(0f, v.Min(p => p.x) + v.Max(p => p.x), 5);
@@ -269,7 +269,7 @@ public class JobTests : IDisposable
     {
         string path = Path.GetTempFileName();
         File.WriteAllText(path, "v 0 2 0\nv 2 2 0\nv 2 5 0\nv 0 5 -2\nvt 0 0\nf 1/1/1 2/1/1 3/1/1 4/1/1\nf -4 -2 -1\n");
-        Mesh m = ObjLoader.Load(path, 0f);
+        Mesh m = ObjLoader.Load(path);
         Assert.Equal(new[] { 0, 2, 1, 0, 3, 2, 0, 3, 2 }, m.triangles);
         Vector3[] v = m.vertices;
         Near(new Vector3(1f, 0f, 1f) / 3f, v[0]);
